@@ -21,7 +21,7 @@ namespace NationalInstruments.Config.NetworkConfig.Tests
 
 		/// <summary>
 		/// Adds an adapter with a static IPv4 address. A wireless one is connected to the saved
-		/// network Lab, sees six networks and keeps three.
+		/// network Lab, sees seven networks and keeps three.
 		/// </summary>
 		public PropertyBag Add(string name, AdapterMode mode, bool isWireless = false)
 		{
@@ -52,7 +52,7 @@ namespace NationalInstruments.Config.NetworkConfig.Tests
 				bag[NetworkAttribute.WlanCurrentConnectionType] = (uint)WlanConnectionType.Infrastructure;
 				bag[NetworkAttribute.WlanCurrentSecurityType] = (uint)WlanSecurityType.Wpa2Psk;
 				AddNetworks(bag, NetworkAttribute.WlanAvailableCount, NetworkAttribute.WlanAvailableSsid0, NetworkAttribute.WlanAvailableConnectionType0,
-					NetworkAttribute.WlanAvailableSecurityType0, "Lab", "Guest", "Home", "Cafe", "Old", "Corp");
+					NetworkAttribute.WlanAvailableSecurityType0, "Lab", "Guest", "Home", "Cafe", "Old", "Shop", "Corp");
 				AddNetworks(bag, NetworkAttribute.WlanSavedNetworksCount, NetworkAttribute.WlanSavedNetworksSsid0, NetworkAttribute.WlanSavedNetworksConnectionType0,
 					NetworkAttribute.WlanSavedNetworksSecurityType0, "Lab", "Guest", "Home");
 			}
@@ -63,7 +63,7 @@ namespace NationalInstruments.Config.NetworkConfig.Tests
 		static readonly Dictionary<string, WlanSecurityType> Security = new Dictionary<string, WlanSecurityType>
 		{
 			["Lab"] = WlanSecurityType.Wpa2Psk, ["Guest"] = WlanSecurityType.Open, ["Home"] = WlanSecurityType.Wpa2Psk,
-			["Cafe"] = WlanSecurityType.Open, ["Old"] = WlanSecurityType.Wep, ["Corp"] = WlanSecurityType.Wpa2Eap,
+			["Cafe"] = WlanSecurityType.Open, ["Old"] = WlanSecurityType.Wep, ["Shop"] = WlanSecurityType.WpaPsk, ["Corp"] = WlanSecurityType.Wpa2Eap,
 		};
 
 		static void AddNetworks(PropertyBag bag, AttributeTag count, AttributeTag ssid0, AttributeTag connectionType0, AttributeTag securityType0, params string[] ssids)
