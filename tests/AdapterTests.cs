@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Threading;
 using NationalInstruments.Config.Constants;
 using NationalInstruments.Config.NetworkConfig.Interop;
 using NationalInstruments.Config.NetworkConfig.Models;
@@ -110,8 +111,9 @@ namespace NationalInstruments.Config.NetworkConfig.Tests
 			adapter.TcpIPRequestMode.Value = (uint)TcpIpRequestMode.Static;
 			Assert.True(adapter.TcpIPv4Subnet.IsWritable);
 
-			Assert.False(adapter.TcpPollingInterval.ShouldDisplay);
+			Assert.False(adapter.TcpPollingInterval.ShouldDisplay || adapter.HasAdvancedSettings);
 			adapter.TcpCurrentPacketDetection.Value = (uint)TcpPacketDetection.Polling;
+			Assert.True(adapter.HasAdvancedSettings);
 			Assert.Equal(1u, adapter.TcpPollingInterval.Value);
 			Assert.True(adapter.PropertyBag.IsPropertyChanged(NetworkAttribute.TcpPollingInterval));
 
@@ -287,6 +289,22 @@ namespace NationalInstruments.Config.NetworkConfig.Tests
 			Assert.Equal(1u, adapter.WlanCurrentConnectionStatus.Value);
 			Assert.Null(adapter.TcpIPv4Address.PlaceHolderText);
 			Assert.False(adapter.IsDirty);
+		}
+
+		[Fact]
+		public void Save_OfAWirelessAdapterPollsAgainWhileTheConnectionIsUnderWay()
+		{
+			var target = new Target();
+			var bag = target.Add("wlan0", AdapterMode.TcpIpWlan, isWireless: true);
+			bag[NetworkAttribute.WlanConnectionStatus] = 6u;
+			var settings = target.Load();
+			settings.NetworkAdapters.Single().WlanNetworks.SelectedNetwork = settings.NetworkAdapters.Single().WlanNetworks.Networks[3];
+			var refreshed = new ManualResetEventSlim();
+			settings.Save();
+			bag[NetworkAttribute.WlanConnectionStatus] = 1u;
+			settings.RefreshCompleted += (sender, e) => refreshed.Set();
+
+			Assert.True(refreshed.Wait(5000));
 		}
 
 		[Fact]

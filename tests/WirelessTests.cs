@@ -131,13 +131,16 @@ namespace NationalInstruments.Config.NetworkConfig.Tests
 			var adapter = target.Load().NetworkAdapters.Single();
 			Select(adapter, "Cafe");
 			bag[NetworkAttribute.WlanAvailableCount] = 8u;
-			bag[NetworkAttribute.WlanAvailableSsid0 + 7] = "New";
+			bag[NetworkAttribute.WlanAvailableSsid0 + 3] = "New";
+			bag[NetworkAttribute.WlanAvailableSsid0 + 7] = "Cafe";
+			bag[NetworkAttribute.WlanAvailableConnectionType0 + 7] = (uint)WlanConnectionType.Infrastructure;
+			bag[NetworkAttribute.WlanAvailableSecurityType0 + 7] = (uint)WlanSecurityType.Open;
 
 			adapter.WlanNetworks.RefreshNetworks();
 
 			Assert.Equal(9, adapter.WlanNetworks.Networks.Count);
-			Assert.Equal("New", adapter.WlanNetworks.Networks[7].Network.SSID);
-			Assert.Equal("Cafe", adapter.WlanNetworks.SelectedNetwork.Network.SSID);
+			Assert.Equal("New", adapter.WlanNetworks.Networks[3].Network.SSID);
+			Assert.Same(adapter.WlanNetworks.Networks[7], adapter.WlanNetworks.SelectedNetwork);
 		}
 
 		[Fact]
