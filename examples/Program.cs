@@ -12,6 +12,9 @@ namespace NationalInstruments.Config.NetworkConfig.Example
 	/// </summary>
 	class Program : IWarningDisplay
 	{
+		/// <summary>
+		/// Writes a warning of the settings page to the console.
+		/// </summary>
 		public void DisplayWarningMessage(string message)
 		{
 			Console.WriteLine("Warning: " + message);
