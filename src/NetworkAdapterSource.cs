@@ -702,15 +702,20 @@ namespace NationalInstruments.Config.NetworkConfig.Models
 				// Handlers are detached during the clear and copy so that rebuilding the bag fires
 				// no change handling or dirty updates. The changed tags are then cleared so the
 				// reloaded state counts as clean.
+				// They are attached again even when the copy fails.
 				if (force || !IsDirty)
 				{
 					UnregisterBagPropertyChangedHandlers();
-
-					_bag.Clear();
-					CopyFromBag(bag, force: true);
-					_bag.ClearChangedTags();
-
-					RegisterBagPropertyChangedHandlers();
+					try
+					{
+						_bag.Clear();
+						CopyFromBag(bag, force: true);
+						_bag.ClearChangedTags();
+					}
+					finally
+					{
+						RegisterBagPropertyChangedHandlers();
+					}
 				}
 				else
 				{
