@@ -652,7 +652,7 @@ namespace NationalInstruments.Config.NetworkConfig.Models
 			}
 
 			// If adapter is wireless and connecting/disconnecting then wait for change to take effect.
-			if (IsAdapterWireless && (uint)_bag.GetPropertyOrDefault(NetworkAttribute.AdapterMode, 0u) != 1u)
+			if (IsAdapterWireless && (AdapterMode)_bag.GetPropertyOrDefault(NetworkAttribute.AdapterMode, 0u).Value != AdapterMode.Disabled)
 			{
 				PollForWirelessConnection();
 			}
@@ -1393,15 +1393,15 @@ namespace NationalInstruments.Config.NetworkConfig.Models
 
 		void SetSupportedAdapterModes()
 		{
-			// A primary adapter is limited to modes value 2. The default adapter gets value 1
-			// while another primary exists. Otherwise the device's cached modes are restored.
+			// A primary adapter is limited to TCP/IP Ethernet. The default adapter is limited to
+			// disabled while another primary exists. Otherwise the device's cached modes are restored.
 			if (IsPrimary)
 			{
-				_bag.SetProperty(NetworkAttribute.SupportedAdapterModes, 2u, updateChangeInfo: false);
+				_bag.SetProperty(NetworkAttribute.SupportedAdapterModes, (uint)AdapterMode.TcpIpEthernet, updateChangeInfo: false);
 			}
 			else if (IsDefault && _owner.PrimaryAdapterSource != null)
 			{
-				_bag.SetProperty(NetworkAttribute.SupportedAdapterModes, 1u, updateChangeInfo: false);
+				_bag.SetProperty(NetworkAttribute.SupportedAdapterModes, (uint)AdapterMode.Disabled, updateChangeInfo: false);
 			}
 			else
 			{
@@ -1424,9 +1424,9 @@ namespace NationalInstruments.Config.NetworkConfig.Models
 		#region Adapter Property Defaults
 		void EnsureTcpProperties()
 		{
-			// A missing request mode defaults to 1 and is marked changed. The same value then
+			// A missing request mode defaults to dynamic and is marked changed. The same value then
 			// serves as the supported modes if those are absent.
-			var tcpIPRequestMode = 1u;
+			var tcpIPRequestMode = (uint)TcpIpRequestMode.Dynamic;
 			if (_bag.ContainsProperty(NetworkAttribute.TcpIPRequestMode))
 			{
 				tcpIPRequestMode = (uint)_bag.GetProperty(NetworkAttribute.TcpIPRequestMode);
