@@ -944,8 +944,8 @@ namespace NationalInstruments.Config.NetworkConfig.Models
 			// Enabling redundancy is rejected when another EtherCAT adapter has it enabled or has
 			// a pending rejected request. That mark is recorded so a later disable elsewhere can
 			// hand redundancy over.
-			var isRequestingRedundancyEnabed = (bool)e.NewValue;
-			if (isRequestingRedundancyEnabed)
+			var isRequestingRedundancyEnabled = (bool)e.NewValue;
+			if (isRequestingRedundancyEnabled)
 			{
 				foreach (var adapter in _owner.NetworkAdapters)
 				{
@@ -1047,7 +1047,7 @@ namespace NationalInstruments.Config.NetworkConfig.Models
 			}
 			else if (e.TagID == NetworkAttribute.TcpCurrentPacketDetection)
 			{
-				HandleTcpPackageDectionChange();
+				HandleTcpPacketDetectionChange();
 			}
 			else if (e.TagID == NetworkAttribute.WirelessNetworkSelection)
 			{
@@ -1104,7 +1104,7 @@ namespace NationalInstruments.Config.NetworkConfig.Models
 					_propertyManager.SetShouldDisplay(shouldDisplay: false, groupNames: new string[] { "WLAN", "Other" });
 
 					HandleTcpIpRequestModeChange();
-					HandleTcpPackageDectionChange();
+					HandleTcpPacketDetectionChange();
 					break;
 				case AdapterMode.EtherCAT:
 					_propertyManager.SetShouldDisplay(shouldDisplay: false, groupNames: new string[] { "TCP/IP", "WLAN" });
@@ -1136,7 +1136,7 @@ namespace NationalInstruments.Config.NetworkConfig.Models
 					_wlanCurrentSsid.IsWritable = true;
 
 					HandleTcpIpRequestModeChange();
-					HandleTcpPackageDectionChange();
+					HandleTcpPacketDetectionChange();
 					HandleWirelessNetworkChange(isPropertyBagChange);
 					break;
 				case AdapterMode.TcpIpAccessPoint:
@@ -1175,7 +1175,7 @@ namespace NationalInstruments.Config.NetworkConfig.Models
 
 					HandleSecurityTypeChange(shouldResetSecurity: isPropertyBagChange);
 					HandleTcpIpRequestModeChange();
-					HandleTcpPackageDectionChange();
+					HandleTcpPacketDetectionChange();
 					break;
 			}
 
@@ -1364,7 +1364,7 @@ namespace NationalInstruments.Config.NetworkConfig.Models
 			_propertyManager.SetIsWritable(requestMode == TcpIpRequestMode.Static, groupNames: new string[] { "IPv4" });
 		}
 
-		void HandleTcpPackageDectionChange()
+		void HandleTcpPacketDetectionChange()
 		{
 			if (!_bag.ContainsProperty(NetworkAttribute.TcpCurrentPacketDetection))
 			{
