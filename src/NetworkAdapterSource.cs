@@ -109,15 +109,14 @@ namespace NationalInstruments.Config.NetworkConfig.Models
 		static NetworkAdapterSource()
 		{
 			_wlanSortedCountries = new ChoiceOptionList();
-			var countryNames = typeof(StringLibrary).GetProperties();
-			foreach (var countryName in countryNames)
+			foreach (var property in typeof(StringLibrary).GetProperties())
 			{
-				if (countryName.PropertyType == typeof(string) && countryName.Name.StartsWith("Country"))
+				if (property.PropertyType == typeof(string) && property.Name.StartsWith("Country"))
 				{
-					var caption = (string)countryName.GetValue(null, null);
+					var caption = (string)property.GetValue(null, null);
 					int code;
 					// Properties whose suffix after "Country" is not an integer are skipped.
-					if (int.TryParse(countryName.Name.Substring("Country".Length), out code))
+					if (int.TryParse(property.Name.Substring("Country".Length), out code))
 					{
 						_wlanSortedCountries.Add(new ChoiceOption { Value = code, Caption = caption });
 					}
@@ -673,8 +672,7 @@ namespace NationalInstruments.Config.NetworkConfig.Models
 
 			// Polled bags are merged non-forcibly, so user edits survive each poll. The completion
 			// callback always triggers a full refresh whatever the outcome.
-			var poller = new WirelessPollingManager(this, (bag) => CopyFromBag(bag, false), FinishPollingForWirelessConnection);
-			poller.StartPolling();
+			new WirelessPollingManager(this, (bag) => CopyFromBag(bag, false), FinishPollingForWirelessConnection).StartPolling();
 		}
 
 		void SetAddressPlaceholderText(string placeholderText)
@@ -1112,8 +1110,7 @@ namespace NationalInstruments.Config.NetworkConfig.Models
 
 					// The master ID and redundancy fields, and any default ID, only appear when
 					// the system web server is running.
-					var serverStatus = Item.GetSystemWebServerStatus();
-					if (serverStatus == SystemWebServerStatus.Running)
+					if (Item.GetSystemWebServerStatus() == SystemWebServerStatus.Running)
 					{
 						EnsureEtherCATProperties();
 						_etherCATMasterID.ShouldDisplay = true;
@@ -1471,8 +1468,7 @@ namespace NationalInstruments.Config.NetworkConfig.Models
 				{
 					if (adapter._bag.ContainsProperty(NetworkAttribute.EtherCATMasterID))
 					{
-						var masterId = (uint)adapter._bag.GetProperty(NetworkAttribute.EtherCATMasterID);
-						currentMasterIDs.Add(masterId);
+						currentMasterIDs.Add((uint)adapter._bag.GetProperty(NetworkAttribute.EtherCATMasterID));
 					}
 				}
 
